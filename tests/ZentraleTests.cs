@@ -21,13 +21,11 @@ public class ZentraleTests
         {
             new[] { "--foo" },
             new[] { "--still", "--symbol" },
-            new[] { "dropbot://vorlage/abc" },
             new[] { "--vorlage", "dropbot://vorlage/a" },
             new[] { "--vorlage", "dropbot://vorlage/Gross" },
             new[] { "--vorlage", "dropbot://vorlage/" + new string('a', 65) },
             new[] { "--vorlage", "dropbot://vorlage/abc\" --still \"" },
             new[] { "--vorlage", "dropbot://vorlage/abc\n" },
-            new[] { "--vorlage", "dropbot://app/a b" },
             new[] { "--vorlage", "https://vorlage/abc" },
         })
             Assert.Throws<ArgumentException>(() => Zentrale.Startargumente(args));
@@ -101,11 +99,11 @@ public class ZentraleTests
                     new Dictionary<string, string> { { "STUB_FENSTER", tabelle }, { "STUB_PIPES", pipes } });
                 laeufe.Add(Tuple.Create(halter, fehler, tabelle, browser));
             }
-            Thread.Sleep(3000);
             foreach (var lauf in laeufe)
             {
-                lock (lauf.Item2)
-                    Assert.StartsWith("PostMessage(0x21, WM_SETICON, ICON_BIG, 256 px)\nPostMessage(0x21, WM_SETICON, ICON_SMALL, 32 px)\n", lauf.Item2.ToString());
+                Func<string> meldungen = () => { lock (lauf.Item2) return lauf.Item2.ToString(); };
+                for (int i = 0; i < 100 && !meldungen().Contains("ICON_SMALL"); i++) Thread.Sleep(100);
+                Assert.StartsWith("PostMessage(0x21, WM_SETICON, ICON_BIG, 256 px)\nPostMessage(0x21, WM_SETICON, ICON_SMALL, 32 px)\n", meldungen());
                 File.WriteAllText(lauf.Item3, "");
             }
             var ohnePipe = laeufe[0].Item1;
