@@ -260,7 +260,7 @@ int CloseHandle(intptr_t h) { return h > PROZESS; }
 int32_t NtQueryInformationProcess(intptr_t prozess, int klasse, void *puffer, int laenge, int32_t *gebraucht)
 {
     struct { uint16_t laenge, max; wchar *text; } *kopf = puffer;
-    static wchar text[16384];
+    wchar text[16384];
     char pfad[64], zeile[16384];
     snprintf(pfad, sizeof pfad, "/proc/%ld/cmdline", (long)(prozess - PROZESS));
     FILE *f = fopen(pfad, "r");

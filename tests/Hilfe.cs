@@ -29,11 +29,8 @@ static class Hilfe
     public static string Paket()
     {
         var ordner = NeuerOrdner();
-        var zip = Path.Combine(ordner, "Zentrale.zip");
-        using (var quelle = Assembly.LoadFrom(Setup).GetManifestResourceStream("Zentrale.zip"))
-        using (var ziel = File.Create(zip))
-            quelle.CopyTo(ziel);
-        ZipFile.ExtractToDirectory(zip, ordner);
+        using (var zip = new ZipArchive(Assembly.LoadFrom(Setup).GetManifestResourceStream("Zentrale.zip")))
+            zip.ExtractToDirectory(ordner);
         Directory.CreateDirectory(Path.Combine(ordner, "daten", "fenster"));
         foreach (var pfad in Environment.GetEnvironmentVariable("PATH").Split(':'))
             if (File.Exists(Path.Combine(pfad, "node")))
