@@ -146,7 +146,7 @@ static class Setup
             { UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = true, RedirectStandardError = true,
               StandardOutputEncoding = Encoding.UTF8, StandardErrorEncoding = Encoding.UTF8 }))
             {
-                ps.ErrorDataReceived += (s, e) => { if (e.Data != null) letzte.Add(e.Data); };
+                ps.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (letzte) letzte.Add(e.Data); };
                 // stderr is read asynchronously while stdout is read line by line, so neither pipe
                 // can fill up and stall the script.
                 ps.BeginErrorReadLine();
@@ -155,7 +155,7 @@ static class Setup
                 {
                     var st = zeile.Trim();
                     if (st.Length == 0) continue;
-                    letzte.Add(st);
+                    lock (letzte) letzte.Add(st);
                     if (melden == null) continue;
                     // "[3/9] Dateien kopieren" becomes "Schritt 3 von 9: Dateien kopieren", and
                     // the empty hint clears the second label.
