@@ -8,6 +8,7 @@
  * keep reapplying icons taken from the executable until no bot window and no bot pipe remain.
  */
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -167,16 +168,16 @@ internal static class Symbol
     /// <summary>
     /// Icon handles by pixel size, extracted once and kept for the life of the process.
     /// </summary>
-    private static readonly System.Collections.Generic.Dictionary<int, IntPtr> symbole =
-        new System.Collections.Generic.Dictionary<int, IntPtr>();
+    private static readonly Dictionary<int, IntPtr> symbole =
+        new Dictionary<int, IntPtr>();
     /// <summary>
     /// Windows confirmed as bot windows; fremd holds rejected ones so their command lines are not
     /// read again on every event.
     /// </summary>
-    private static readonly System.Collections.Generic.HashSet<IntPtr> fenster =
-        new System.Collections.Generic.HashSet<IntPtr>();
-    private static readonly System.Collections.Generic.HashSet<IntPtr> fremd =
-        new System.Collections.Generic.HashSet<IntPtr>();
+    private static readonly HashSet<IntPtr> fenster =
+        new HashSet<IntPtr>();
+    private static readonly HashSet<IntPtr> fremd =
+        new HashSet<IntPtr>();
     /// <summary>
     /// `start` begins the wait for a first window, `zuletzt` is the last time a bot window was
     /// known, `letzteSuche` the last full enumeration, and `gesehen` whether a window was found
@@ -420,7 +421,7 @@ internal static class Symbol
     private static void Takt()
     {
         IntPtr gross = SymbolIn(256);
-        foreach (IntPtr h in new System.Collections.Generic.List<IntPtr>(fenster))
+        foreach (IntPtr h in new List<IntPtr>(fenster))
         {
             if (!IsWindow(h)) { fenster.Remove(h); continue; }
             if (!IsWindowVisible(h)) continue;
