@@ -40,12 +40,12 @@ internal static class ChromeHost
         {
             // This is the parent of the program's directory. Both the manifest path and the data
             // path are built from it.
-            string pfad = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."));
+            string programm = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."));
             JavaScriptSerializer json = new JavaScriptSerializer();
 
             // Wer ruft an? Nur die bekannte Erweiterung.
             Dictionary<string, object> manifest = json.Deserialize<Dictionary<string, object>>(
-                File.ReadAllText(Path.Combine(pfad, "erweiterung", "manifest.json")));
+                File.ReadAllText(Path.Combine(programm, "erweiterung", "manifest.json")));
             byte[] hash = SHA256.Create().ComputeHash(Convert.FromBase64String((string)manifest["key"]));
             string kennung = "";
             // Maps each of the first 16 hash bytes to two letters, one per nibble, from 'a' to
@@ -63,7 +63,7 @@ internal static class ChromeHost
                 Encoding.UTF8.GetString(Lesen(eingabe, laenge)));
             if (!anfrage.ContainsKey("typ") || (string)anfrage["typ"] != "bootstrap") return 1;
 
-            string datei = Path.GetFullPath(Path.Combine(pfad, "..", "daten", "chrome-bruecke.json"));
+            string datei = Path.GetFullPath(Path.Combine(programm, "..", "daten", "chrome-bruecke.json"));
             if (new FileInfo(datei).Length > 1024) return 1;
 
             byte[] antwort = Encoding.UTF8.GetBytes(File.ReadAllText(datei));
